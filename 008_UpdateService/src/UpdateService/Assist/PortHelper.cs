@@ -1,0 +1,48 @@
+using System;
+using Microsoft.Win32;
+
+namespace UpdateService
+{
+    internal static class PortHelper
+    {
+        private const string DefaultPortPath = @"SOFTWARE\Zeus\Rpc\EasiUpdate3";
+
+        private const string PortKey = "port";
+
+        internal static string GetEu3Port()
+        {
+            string port = Read(PortKey, DefaultPortPath, LmRegistryKey);
+            if (string.IsNullOrEmpty(port))
+            {
+                port = Read(PortKey, DefaultPortPath, CuRegistryKey);
+            }
+            return port;
+        }
+
+        public static string Read(string keyName, string registryKeyPath, RegistryKey registryKey)
+        {
+            try
+            {
+                using (RegistryKey registryKey2 = registryKey.OpenSubKey(registryKeyPath))
+                {
+                    if (registryKey2 == null)
+                    {
+                        return string.Empty;
+                    }
+
+                    return ((int) registryKey2.GetValue(keyName)).ToString();
+                }
+            }
+            catch (Exception)
+            {
+                return string.Empty;
+            }
+        }
+
+        private static readonly RegistryKey LmRegistryKey =
+            RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
+
+        private static readonly RegistryKey CuRegistryKey =
+            RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32);
+    }
+}

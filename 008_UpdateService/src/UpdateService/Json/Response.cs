@@ -1,0 +1,6 @@
+namespace UpdateService
+{
+    public class InstallResponse : CommonResponse<DataResponse>
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace UpdateService
+{
+    public class UpdateResponse : CommonResponse<DataResponse>
+    {
+    }
+}
