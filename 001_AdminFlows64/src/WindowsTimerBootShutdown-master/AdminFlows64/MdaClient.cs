@@ -4,8 +4,6 @@ using System.Threading;
 using Cvte.IO;
 using Dss;
 using Dss.Business.MDA;
-using SOLLEVO.Business.SystemManager.Util;
-using SOLLEVO.Business.Util.MDA;
 using SOLLEVO.WCF.Framework;
 using SOLLEVO.WCF.Network;
 using Serializer = Dss.Business.Serializer;

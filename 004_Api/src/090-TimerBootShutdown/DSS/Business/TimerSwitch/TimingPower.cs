@@ -1,8 +1,22 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
 namespace Dss.Business.TimerSwitch
 {
+    public class TimingPower
+    {
+        private const string BootRegPath = "SOFTWARE\\WOW6432Node\\SOLLEVO\\Settings\\TimingPower\\Boot";
+
+        /// <summary>
+        /// 获取注册表中全部的定时开机时间，格式与定时关机相同
+        /// </summary>
+        public static List<TimerModel> GetAllBootTimer()
+        {
+            return TimingShutdownAction.GetTimerModelList(BootRegPath);
+        }
+    }
+
     public class Win32
     {
         //token privilege constants

@@ -196,10 +196,10 @@ namespace Dss.Business.TimerSwitch
         /// 获取定时关机时间列表
         /// </summary>
         /// <returns></returns>
-        private static List<TimerModel> GetTimerModelList()
+        internal static List<TimerModel> GetTimerModelList(string regPath = ShutdownRegPath)
         {
             List<TimerModel> timerModelList = new List<TimerModel>();
-            RegistryKey registryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(ShutdownRegPath);
+            RegistryKey registryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(regPath);
             if (registryKey == null)
             {
                 return timerModelList;
