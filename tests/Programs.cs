@@ -18,6 +18,42 @@ namespace TimerBootShutdown.Tests
             return folder;
         }
 
+        /// <summary>
+        /// 把 bin/ 复制到新文件夹，略去给出的文件，像另一台机器上的安装那样
+        /// </summary>
+        public static string CopyBin(params string[] except)
+        {
+            var folder = NewFolder();
+            foreach (var file in Directory.GetFiles(Bin, "*", SearchOption.AllDirectories))
+            {
+                var target = Path.Combine(folder, file.Substring(Bin.Length).TrimStart('/'));
+                if (Array.IndexOf(except, Path.GetFileName(file)) < 0)
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(target));
+                    File.Copy(file, target);
+                }
+            }
+
+            return folder;
+        }
+
+        /// <summary>
+        /// 在新的 AppDomain 里运行，静态状态与本机库都从头加载；返回那里 SetData("result") 的值
+        /// </summary>
+        public static object InDomain(string baseDirectory, CrossAppDomainDelegate action)
+        {
+            var domain = AppDomain.CreateDomain("isolated", null, new AppDomainSetup { ApplicationBase = baseDirectory });
+            try
+            {
+                domain.DoCallBack(action);
+                return domain.GetData("result");
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
         public static Process Start(string exe, string arguments)
         {
             var info = new ProcessStartInfo("mono", $"\"{Path.Combine(Bin, exe)}\" {arguments}")
