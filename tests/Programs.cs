@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 
 namespace TimerBootShutdown.Tests
 {
@@ -54,15 +56,27 @@ namespace TimerBootShutdown.Tests
             }
         }
 
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
         public static Process Start(string exe, string arguments)
         {
             var info = new ProcessStartInfo("mono", $"\"{Path.Combine(Bin, exe)}\" {arguments}")
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
-                RedirectStandardInput = true
+                RedirectStandardInput = true,
+                RedirectStandardError = true
             };
-            return Process.Start(info);
+            var process = Process.Start(info);
+            process.BeginErrorReadLine();
+            return process;
         }
 
         public static string Run(string exe, string arguments = "", string input = "")
