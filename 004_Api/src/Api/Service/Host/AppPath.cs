@@ -81,7 +81,7 @@ namespace Dss.Business.Implement
                 var currentTempFolder = Path.GetFullPath(TempFolder).ToLower(CultureInfo.InvariantCulture);
 
                 // 清理掉非当前的Temp文件夹
-                var parentTempFolder = Directory.GetParent(currentTempFolder).FullName;
+                var parentTempFolder = Directory.GetParent(TempFolder).FullName;
                 var temp = Directory.EnumerateDirectories(parentTempFolder).Where(x => Path.GetFullPath(x).ToLower(CultureInfo.InvariantCulture) != currentTempFolder).ToArray();
                 foreach (var directory in temp)
                 {

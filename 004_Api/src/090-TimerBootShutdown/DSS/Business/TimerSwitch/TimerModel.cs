@@ -64,7 +64,7 @@ namespace Dss.Business.TimerSwitch
             }
             else
             {
-                return 7 * 24 * 60 * 60 - 1 - timerModelB.ConvertToStandSecond() + timerModelA.ConvertToStandSecond();
+                return 7 * 24 * 60 * 60 - timerModelB.ConvertToStandSecond() + timerModelA.ConvertToStandSecond();
             }
         }
 
