@@ -21,11 +21,10 @@ namespace TimerBootShutdown.Tests
         }
 
         /// <summary>
-        /// 把 bin/ 复制到新文件夹，略去给出的文件，像另一台机器上的安装那样
+        /// 把 bin/ 复制到给出的文件夹，略去给出的文件，像另一处的安装那样
         /// </summary>
-        public static string CopyBin(params string[] except)
+        public static string CopyBin(string folder, params string[] except)
         {
-            var folder = NewFolder();
             foreach (var file in Directory.GetFiles(Bin, "*", SearchOption.AllDirectories))
             {
                 var target = Path.Combine(folder, file.Substring(Bin.Length).TrimStart('/'));

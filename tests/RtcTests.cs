@@ -22,7 +22,7 @@ namespace TimerBootShutdown.Tests
         [Fact]
         public void WithoutWinIo64TheVendorToolDoesTheSameOnTheSameCmos()
         {
-            var folder = Programs.CopyBin("libWinIo64.so");
+            var folder = Programs.CopyBin(Programs.NewFolder(), "libWinIo64.so");
 
             var result = Programs.InDomain(folder, () =>
             {
