@@ -30,11 +30,11 @@ namespace SOLLEVO.MDA.Communication.MdaClient
 {
     public static class MdaClient
     {
-        public static string ClientId { get; private set; }
+        private static string _clientId;
 
         public static void Init(string clientId)
         {
-            ClientId = clientId;
+            _clientId = clientId;
         }
     }
 }
@@ -108,25 +108,22 @@ namespace SOLLEVO.MDA.Communication.Utils
 
 namespace SOLLEVO.WCF.Network
 {
+    /// <summary>
+    /// 替身只连一个服务，服务名不用于寻址
+    /// </summary>
     public class RequestMessageHeader
     {
         public RequestMessageHeader(string serverName)
         {
-            ServerName = serverName;
         }
-
-        public string ServerName { get; }
     }
 
     public class RequestMessage
     {
         public RequestMessage(RequestMessageHeader header, string content)
         {
-            Header = header;
             Content = content;
         }
-
-        public RequestMessageHeader Header { get; }
 
         public string Content { get; }
     }
@@ -154,12 +151,9 @@ namespace SOLLEVO.WCF.Framework
 
         public ClientService(string appName)
         {
-            AppName = appName;
         }
 
         public event EventHandler<ServiceState> ServerStateChanged;
-
-        public string AppName { get; }
 
         public ServiceState State { get; private set; }
 
