@@ -19,29 +19,13 @@ namespace TimerBootShutdown.Tests
 
         private static void SetShutdownTimes(params string[] values)
         {
-            using (var key = Registry.LocalMachine.CreateSubKey(ShutdownRegPath))
-            {
-                foreach (var name in key.GetValueNames())
-                {
-                    key.DeleteValue(name);
-                }
-
-                for (var i = 0; i < values.Length; i++)
-                {
-                    key.SetValue("Shutdown" + i, values[i]);
-                }
-            }
+            Programs.SetTimes(ShutdownRegPath, values);
         }
 
         private static DateTime InMinutes(int minutes)
         {
             var time = DateTime.Now.AddMinutes(minutes);
             return time.Date.AddHours(time.Hour).AddMinutes(time.Minute);
-        }
-
-        private static string WeekTime(DateTime time)
-        {
-            return $"1;{(int)time.DayOfWeek};{time:H:mm}";
         }
 
         private static async Task<DateTimeOffset?> ShutdownFireTime()
@@ -84,17 +68,17 @@ namespace TimerBootShutdown.Tests
         public async Task SessionSchedulesTheNearestShutdownAndFollowsTheRegistryUntilItEnds()
         {
             var soon = InMinutes(90);
-            SetShutdownTimes(WeekTime(InMinutes(300)), WeekTime(soon));
+            SetShutdownTimes(Programs.WeekTime(InMinutes(300)), Programs.WeekTime(soon));
 
             TimingShutdownAction.StartSession();
             Assert.True(await ShutdownScheduledNear(soon));
 
             var sooner = InMinutes(30);
-            SetShutdownTimes(WeekTime(sooner), WeekTime(soon));
+            SetShutdownTimes(Programs.WeekTime(sooner), Programs.WeekTime(soon));
             Assert.True(await ShutdownScheduledNear(sooner));
 
             TimingShutdownAction.EndSession();
-            SetShutdownTimes(WeekTime(soon));
+            SetShutdownTimes(Programs.WeekTime(soon));
             Assert.False(await ShutdownScheduledNear(soon, 2));
         }
 
@@ -104,11 +88,11 @@ namespace TimerBootShutdown.Tests
             var valid = InMinutes(120);
             var earlier = InMinutes(20);
             SetShutdownTimes(
-                "0" + WeekTime(earlier).Substring(1),
+                "0" + Programs.WeekTime(earlier).Substring(1),
                 $"1;{(int)earlier.DayOfWeek};{earlier:H-mm}",
                 $"1;x;{earlier:H:mm}",
                 $"1;{(int)earlier.DayOfWeek};{earlier:H:mm};extra",
-                WeekTime(valid));
+                Programs.WeekTime(valid));
 
             await TimingShutdownAction.Execute();
             Assert.True(await ShutdownScheduledNear(valid, 1));

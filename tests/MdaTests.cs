@@ -23,9 +23,7 @@ namespace TimerBootShutdown.Tests
         public MdaServerFixture()
         {
             Environment.SetEnvironmentVariable("SOLLEVO_MDA_PORT", Programs.FreePort().ToString());
-            _server = Programs.Start("MdaServer.exe", "");
-            _server.StandardOutput.ReadLine();
-            Task.Run(() => _server.StandardOutput.ReadToEnd());
+            _server = Programs.StartServer("MdaServer.exe", "");
         }
 
         public void Dispose()
@@ -47,19 +45,7 @@ namespace TimerBootShutdown.Tests
 
         private static void SetBootTimes(params string[] values)
         {
-            Registry.LocalMachine.DeleteSubKeyTree(BootRegPath, false);
-            using (var key = Registry.LocalMachine.CreateSubKey(BootRegPath))
-            {
-                for (var i = 0; i < values.Length; i++)
-                {
-                    key.SetValue("Boot" + i, values[i]);
-                }
-            }
-        }
-
-        private static string WeekTime(DateTime time)
-        {
-            return $"1;{(int)time.DayOfWeek};{time:H:mm}";
+            Programs.SetTimes(BootRegPath, values);
         }
 
         private static bool StandbyPowerSupplyState(bool? set = null)
@@ -90,7 +76,7 @@ namespace TimerBootShutdown.Tests
         public void AutoBootKeepsStandbyPowerOnAndSetsTheNearestBootTimeWithin24Hours()
         {
             var soon = DateTime.Now.AddHours(2);
-            SetBootTimes(WeekTime(DateTime.Now.AddHours(5)), WeekTime(soon));
+            SetBootTimes(Programs.WeekTime(DateTime.Now.AddHours(5)), Programs.WeekTime(soon));
             StandbyPowerSupplyState(false);
             RTCOperator.DisableRTC();
 
@@ -104,7 +90,7 @@ namespace TimerBootShutdown.Tests
         [Fact]
         public void AutoBootSwitchesTheAlarmOffWithoutABootTimeWithin24HoursAndNeedsItsArgument()
         {
-            SetBootTimes(WeekTime(DateTime.Now.AddHours(-2)), "0;" + WeekTime(DateTime.Now.AddHours(2)).Substring(2));
+            SetBootTimes(Programs.WeekTime(DateTime.Now.AddHours(-2)), "0;" + Programs.WeekTime(DateTime.Now.AddHours(2)).Substring(2));
             RTCOperator.EnableRTC();
 
             Assert.Equal("True", Programs.Run("AdminFlows64.exe", "AutoBoot").Trim());

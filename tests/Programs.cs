@@ -3,6 +3,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading.Tasks;
+using Microsoft.Win32;
 
 namespace TimerBootShutdown.Tests
 {
@@ -76,6 +78,37 @@ namespace TimerBootShutdown.Tests
             var process = Process.Start(info);
             process.BeginErrorReadLine();
             return process;
+        }
+
+        /// <summary>
+        /// 启动替身服务，等它报出正在监听，之后的输出读掉丢弃
+        /// </summary>
+        public static Process StartServer(string exe, string arguments)
+        {
+            var server = Start(exe, arguments);
+            server.StandardOutput.ReadLine();
+            Task.Run(() => server.StandardOutput.ReadToEnd());
+            return server;
+        }
+
+        /// <summary>
+        /// 把定时开关机的注册表键换成给出的值，格式如 1;0,1,2;12:31
+        /// </summary>
+        public static void SetTimes(string regPath, params string[] values)
+        {
+            Registry.LocalMachine.DeleteSubKeyTree(regPath, false);
+            using (var key = Registry.LocalMachine.CreateSubKey(regPath))
+            {
+                for (var i = 0; i < values.Length; i++)
+                {
+                    key.SetValue("Time" + i, values[i]);
+                }
+            }
+        }
+
+        public static string WeekTime(DateTime time)
+        {
+            return $"1;{(int)time.DayOfWeek};{time:H:mm}";
         }
 
         public static string Run(string exe, string arguments = "", string input = "")

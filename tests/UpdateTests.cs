@@ -21,9 +21,7 @@ namespace TimerBootShutdown.Tests
         public Eu3ServerFixture()
         {
             SetPort(Programs.FreePort());
-            _server = Programs.Start("Eu3Server.exe", Port.ToString());
-            _server.StandardOutput.ReadLine();
-            Task.Run(() => _server.StandardOutput.ReadToEnd());
+            _server = Programs.StartServer("Eu3Server.exe", Port.ToString());
         }
 
         public static int Port { get; private set; }
