@@ -6,7 +6,6 @@ using Cvte.Composition;
 using Dss.Api.Interface;
 using Dss.Business.Implement;
 using Dss.Business.TimerSwitch;
-using Microsoft.Win32;
 using Quartz;
 using Quartz.Impl;
 using Xunit;

@@ -96,9 +96,13 @@ namespace TimerBootShutdown.Tests
         /// </summary>
         public static void SetTimes(string regPath, params string[] values)
         {
-            Registry.LocalMachine.DeleteSubKeyTree(regPath, false);
             using (var key = Registry.LocalMachine.CreateSubKey(regPath))
             {
+                foreach (var name in key.GetValueNames())
+                {
+                    key.DeleteValue(name);
+                }
+
                 for (var i = 0; i < values.Length; i++)
                 {
                     key.SetValue("Time" + i, values[i]);
