@@ -45,7 +45,7 @@ namespace Win.AppConfig
             var readableConfigs = new List<IReadableConfig>();
             _guidDic = new Dictionary<Guid, IWritableConfig>();
             if (!string.IsNullOrEmpty(configInfo.LocalConfigPath)
-                && new Uri(configInfo.LocalConfigPath).IsFile
+                && Uri.TryCreate(configInfo.LocalConfigPath, UriKind.Absolute, out var localUri) && localUri.IsFile
                 && !string.IsNullOrEmpty(configInfo.DefaultLocalConfigSection))
             {
                 var localConfig = new LocalConfig(configInfo.LocalConfigPath, configInfo.DefaultLocalConfigSection);
@@ -54,7 +54,7 @@ namespace Win.AppConfig
             }
 
             if (!string.IsNullOrEmpty(configInfo.CustomConfigPath)
-                && new Uri(configInfo.CustomConfigPath).IsFile
+                && Uri.TryCreate(configInfo.CustomConfigPath, UriKind.Absolute, out var customUri) && customUri.IsFile
                 && !string.IsNullOrEmpty(configInfo.DefaultCustomConfigSection))
             {
                 var customConfig = new CustomConfig(configInfo.CustomConfigPath, configInfo.DefaultCustomConfigSection);
@@ -94,11 +94,11 @@ namespace Win.AppConfig
                 throw new ArgumentNullException("newAddConfig");
             }
 
-            _appReadableConfig.AddConfig(newAddConfig);
             if (_guidDic.ContainsKey(newAddConfig.Id))
             {
                 throw new InvalidOperationException("此Id已被占用");
             }
+            _appReadableConfig.AddConfig(newAddConfig);
             _guidDic.Add(newAddConfig.Id, newAddConfig);
 
             Cvte.IO.Log.Info(string.Format("成功添加配置项：{0}", newConfig.Id));

@@ -30,7 +30,7 @@ namespace Win.AppConfig
             {
 
                 Cvte.IO.Log.Error(string.Format("尝试读取配置文件路径Path:{0},Section:{1},Key:{2},失败:{3}", path, section, key, ex));
-                return true;
+                return false;
 
             }
         }
@@ -76,7 +76,7 @@ namespace Win.AppConfig
             SetSettingValue(
                 key,
                 value,
-                valueToConvert => valueToConvert.ToString(),
+                valueToConvert => valueToConvert?.ToString() ?? string.Empty,
                 section,
                 path);
         }

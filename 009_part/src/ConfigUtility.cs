@@ -44,7 +44,10 @@ namespace Win.AppConfig
             }
 
 
-            WritePrivateProfileString(section, key, value, filePath);
+            if (WritePrivateProfileString(section, key, value, filePath) == 0)
+            {
+                throw new IOException(string.Format("写入配置文件失败：{0}", filePath));
+            }
         }
 
         /// <summary>

@@ -12,8 +12,15 @@ namespace Win.AppConfig
                 return false;
             }
 
-            returnValue = (T)Convert.ChangeType(_mciModuleReader.GetString(key, string.Empty), typeof(T));
-            return true;
+            try
+            {
+                returnValue = (T)Convert.ChangeType(_mciModuleReader.GetString(key, string.Empty), typeof(T));
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
     }
 }
