@@ -97,10 +97,12 @@ namespace SOLLEVO.RTC
 
             var rtcContentArg = newRtcContentValue.ToString("X");
 
-            SendCommand($"-w b0 0x0B 0x{rtcContentArg}");
-
-            SendCommand("-w b0 0x5F 0x66");
-            SendCommand("-w b1 0x04 0x66");
+            if (!(IsSendCommandSuccess($"-w b0 0x0B 0x{rtcContentArg}") &&
+                  IsSendCommandSuccess("-w b0 0x5F 0x66") &&
+                  IsSendCommandSuccess("-w b1 0x04 0x66")))
+            {
+                throw new InvalidOperationException();
+            }
         }
 
         private void DisableRtc()
@@ -110,9 +112,12 @@ namespace SOLLEVO.RTC
 
             var rtcContentArg = newRtcContentValue.ToString("X");
 
-            SendCommand($"-w b0 0x0B 0x{rtcContentArg}");
-            SendCommand("-w b0 0x5F 0x00");
-            SendCommand("-w b1 0x04 0x00");
+            if (!(IsSendCommandSuccess($"-w b0 0x0B 0x{rtcContentArg}") &&
+                  IsSendCommandSuccess("-w b0 0x5F 0x00") &&
+                  IsSendCommandSuccess("-w b1 0x04 0x00")))
+            {
+                throw new InvalidOperationException();
+            }
         }
 
         /// <summary>
@@ -172,7 +177,7 @@ namespace SOLLEVO.RTC
 
             try
             {
-                var process = new Process
+                using var process = new Process
                 {
                     StartInfo = new ProcessStartInfo
                     {
