@@ -65,6 +65,11 @@ namespace TimerBootShutdown.Defender
                         processes.FirstOrDefault(p => p.SessionId == userSessionId)?.WaitForExit();
                         Log.Info("被找到已经存在的TimerBootShutdown退出");
                     }
+
+                    foreach (var process in processes)
+                    {
+                        process.Dispose();
+                    }
                 }
             }
         }
@@ -78,7 +83,7 @@ namespace TimerBootShutdown.Defender
                 return;
             }
 
-            var process = Process.Start(TimerBootShutdownPath);
+            using var process = Process.Start(TimerBootShutdownPath);
             process?.WaitForExit();
             Log.Info("[TimerBootShutdown.Defender]被守护启动的TimerBootShutdown进程退出");
         }
