@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Win32;
 
@@ -22,6 +23,7 @@ namespace Dss.Business.TimerSwitch
     {
         private static IScheduler _scheduler;
         private static RegistryMonitor _monitor;
+        private static readonly SemaphoreSlim ExecuteLock = new SemaphoreSlim(1, 1);
         private const string ShutdownRegPath = "SOFTWARE\\WOW6432Node\\SOLLEVO\\Settings\\TimingPower\\Shutdown";
 
         [System.Runtime.InteropServices.DllImport("user32.dll")]
@@ -53,6 +55,7 @@ namespace Dss.Business.TimerSwitch
         {
             RemoveRegWatch();
             RemoveTimerChanged();
+            _scheduler?.Shutdown();
         }
 
         #endregion
@@ -65,27 +68,34 @@ namespace Dss.Business.TimerSwitch
         /// <returns></returns>
         public static async Task Execute()
         {
-            if (_scheduler != null)
+            await ExecuteLock.WaitAsync();
+            try
             {
-                await _scheduler.Shutdown();
+                if (_scheduler != null)
+                {
+                    await _scheduler.Shutdown();
+                }
+                var timerModelList = GetTimerModelList();
+                Log.Info($"获取到的项目有{timerModelList.Count}项");
+                var currentTime = GetCurrentTimer();
+                if (timerModelList.Count < 1)
+                {
+                    Log.Info("关机列表为空。将不做处理。");
+                    return;
+                }
+                foreach (var timer in timerModelList)
+                {
+                    Log.Info($"从注册表获取的关机时间: {timer}");
+                }
+                Log.Info($"当前时间: {currentTime}");
+                var secondToShutdown = timerModelList.Min(p => p - currentTime);
+                Log.Info($"开始添加关机计划！关机时间：{secondToShutdown} 秒后！");
+                await StartScheduler(secondToShutdown - 1);
             }
-            var timerModelList = GetTimerModelList();
-            Log.Info($"获取到的项目有{timerModelList.Count}项");
-            var currentTime = GetCurrentTimer();
-            if (timerModelList.Count < 1)
+            finally
             {
-                Log.Info("关机列表为空。将不做处理。");
-                return;
+                ExecuteLock.Release();
             }
-            foreach (var timer in timerModelList)
-            {
-                Log.Info($"从注册表获取的关机时间: {timer}");
-            }
-            Log.Info($"当前时间: {currentTime}");
-            var secondToShutdown = timerModelList.Min(p => p - currentTime);
-            Log.Info($"开始添加关机计划！关机时间：{secondToShutdown} 秒后！");
-            await StartScheduler(secondToShutdown - 1);
-
         }
 
         public static async Task ShutDown()
@@ -199,7 +209,7 @@ namespace Dss.Business.TimerSwitch
         internal static List<TimerModel> GetTimerModelList(string regPath = ShutdownRegPath)
         {
             List<TimerModel> timerModelList = new List<TimerModel>();
-            RegistryKey registryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(regPath);
+            using RegistryKey registryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(regPath);
             if (registryKey == null)
             {
                 return timerModelList;
