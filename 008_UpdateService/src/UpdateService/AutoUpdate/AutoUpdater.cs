@@ -62,7 +62,7 @@ namespace UpdateService
                     else
                     {
                         UpdaterLog.Error($"发送安装请求失败:{installResponse.Error}---{installResponse.Html}");
-                        Thread.Sleep(600000);
+                        await Task.Delay(600000, innerCancellationToken);
                         continue;
                     }
                 }
@@ -173,7 +173,7 @@ namespace UpdateService
                     UpdaterLog.Error($"查询进度发生错误:{e}");
                 }
 
-                Thread.Sleep(10 * 1000);
+                await Task.Delay(10 * 1000, cancellationToken);
             }
         }
 
