@@ -17,7 +17,7 @@ namespace IssueAnalyzer
         /// </summary>
         public static void RegRelated()
         {
-            var bReg = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(BootRegPath);
+            using var bReg = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(BootRegPath);
             if (bReg == null)
             {
                 Console.WriteLine("该工具打开注册表失败");
@@ -74,7 +74,7 @@ namespace IssueAnalyzer
 
         public static void BiosRelated()
         {
-            var br = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(BiosRegPath);
+            using var br = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(BiosRegPath);
             if (br == null)
             {
                 Console.WriteLine("该工具打开注册表失败");
