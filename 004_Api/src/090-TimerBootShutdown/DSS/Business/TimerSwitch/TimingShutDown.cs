@@ -209,7 +209,7 @@ namespace Dss.Business.TimerSwitch
         internal static List<TimerModel> GetTimerModelList(string regPath = ShutdownRegPath)
         {
             List<TimerModel> timerModelList = new List<TimerModel>();
-            using RegistryKey registryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(regPath);
+            RegistryKey registryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(regPath);
             if (registryKey == null)
             {
                 return timerModelList;
