@@ -25,14 +25,14 @@ namespace ClearRedundantFolder
                 return;
             }
 
-            string logFolder = args[0];
-            Log.Info("获取到的文件夹路径为：" + logFolder);
+            string rootPath = args[0];
+            Log.Info("获取到的文件夹路径为：" + rootPath);
             string versionCode = args[1];
             Log.Info("获取到的版本号是:" + versionCode);
             try
             {
                 Log.Info("开始删除多余的文件夹");
-                DirectoryHelper.ClearUpDir(logFolder,versionCode);
+                DirectoryHelper.ClearUpDir(rootPath,versionCode);
                 Log.Info("结束删除多余的文件夹");
             }
             catch (Exception e)
