@@ -93,7 +93,7 @@ namespace SOLLEVO.RTC
 
         private void EnableRtc()
         {
-            var newRtcContentValue = GetCommandValue("-r b0 0x0B") | 0x20; // | 0x20
+            var newRtcContentValue = GetCommandValue("-r b0 0x0B") | Constant.EnableValue;
 
             var rtcContentArg = newRtcContentValue.ToString("X");
 
@@ -108,7 +108,7 @@ namespace SOLLEVO.RTC
         private void DisableRtc()
         {
             // 设置禁用值
-            var newRtcContentValue = GetCommandValue("-r b0 0x0B") & 0xDF;
+            var newRtcContentValue = GetCommandValue("-r b0 0x0B") & Constant.DisableValue;
 
             var rtcContentArg = newRtcContentValue.ToString("X");
 

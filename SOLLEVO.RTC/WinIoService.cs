@@ -95,7 +95,7 @@ namespace SOLLEVO.RTC
                     return false;
                 }
 
-                return (rtcContentValue & 0x20) == 0x20 && realTmpRamAdd04 == 66 && realUsername == 66;
+                return (rtcContentValue & Constant.EnableValue) == Constant.EnableValue && realTmpRamAdd04 == 66 && realUsername == 66;
             }
             finally
             {
@@ -295,7 +295,7 @@ namespace SOLLEVO.RTC
                     throw new InvalidOperationException();
                 }
 
-                rtcContentValue = rtcContentValue | 0x20;
+                rtcContentValue = rtcContentValue | Constant.EnableValue;
                 result = SetPortVal(0X71, new IntPtr(rtcContentValue), 1);
                 if (!result)
                 {
@@ -357,7 +357,7 @@ namespace SOLLEVO.RTC
                     throw new InvalidOperationException();
                 }
 
-                rtcContentValue = rtcContentValue & 0xDF;
+                rtcContentValue = rtcContentValue & Constant.DisableValue;
 
                 result = SetPortVal(0X71, new IntPtr(rtcContentValue), 1);
                 if (!result)
