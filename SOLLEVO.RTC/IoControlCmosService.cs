@@ -150,13 +150,13 @@ namespace SOLLEVO.RTC
         {
             char[] chars = { ' ' };
 
-            var lastOrDefault = SendCommand(command)
+            var valueText = SendCommand(command)
                                 .ToUpper()
                                 .Split('=')
                                 .LastOrDefault()?
                                 .Trim(chars);
 
-            if (string.IsNullOrEmpty(lastOrDefault) || !int.TryParse(lastOrDefault, out var value))
+            if (string.IsNullOrEmpty(valueText) || !int.TryParse(valueText, out var value))
             {
                 throw new InvalidOperationException();
             }
