@@ -17,14 +17,14 @@ namespace IssueAnalyzer
         /// </summary>
         public static void RegRelated()
         {
-            using var bReg = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(BootRegPath);
-            if (bReg == null)
+            using var bootKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(BootRegPath);
+            if (bootKey == null)
             {
                 Console.WriteLine("该工具打开注册表失败");
                 return;
             }
 
-            var valueNames = bReg.GetValueNames();
+            var valueNames = bootKey.GetValueNames();
             if (valueNames.Length < 1)
             {
                 Console.WriteLine("当前没有设置定时开机");
@@ -32,10 +32,9 @@ namespace IssueAnalyzer
             }
             
             Console.WriteLine("注册表中的定时开机项: 示例 1;1,2;22:00 表示开关状态为开，星期一、二 22:00 定时开机");
-            foreach (var vn in valueNames)
+            foreach (var valueName in valueNames)
             {
-                var tmpValue = bReg.GetValue(vn).ToString();
-                Console.WriteLine("  " + tmpValue);
+                Console.WriteLine("  " + bootKey.GetValue(valueName).ToString());
             }
         }
 
@@ -49,8 +48,8 @@ namespace IssueAnalyzer
                     return;
                 }
 
-                var tp = RTCOperator.GetRTC();
-                Console.WriteLine($"写入 RTC 的开机时间 {tp.Item1} : {tp.Item2} : {tp.Item3}");
+                var rtcTime = RTCOperator.GetRTC();
+                Console.WriteLine($"写入 RTC 的开机时间 {rtcTime.Item1} : {rtcTime.Item2} : {rtcTime.Item3}");
             }
             catch (Exception e)
             {
@@ -62,9 +61,9 @@ namespace IssueAnalyzer
         {
             try
             {
-                bool r = await MdaRequestExtension.Request<bool>(
+                bool standbyPowerState = await MdaRequestExtension.Request<bool>(
                     new MdaRequest("PowerManagerMdaService", "GetStandbyPowerSupplyState", null));
-                Console.WriteLine($"供电状态 ：{r}   注意: true 定时开机才正常");
+                Console.WriteLine($"供电状态 ：{standbyPowerState}   注意: true 定时开机才正常");
             }
             catch (Exception e)
             {
@@ -74,18 +73,18 @@ namespace IssueAnalyzer
 
         public static void BiosRelated()
         {
-            using var br = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(BiosRegPath);
-            if (br == null)
+            using var biosKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(BiosRegPath);
+            if (biosKey == null)
             {
                 Console.WriteLine("该工具打开注册表失败");
                 return;
             }
 
-            object bv = br.GetValue("BIOSVendor", string.Empty);
-            object bsv = br.GetValue("BIOSVersion", string.Empty);
-            object bt = br.GetValue("BIOSReleaseDate", string.Empty);
+            object biosVendor = biosKey.GetValue("BIOSVendor", string.Empty);
+            object biosVersion = biosKey.GetValue("BIOSVersion", string.Empty);
+            object biosReleaseDate = biosKey.GetValue("BIOSReleaseDate", string.Empty);
 
-            Console.WriteLine($"Bios 版本: {bv} {bsv}, {bt}");
+            Console.WriteLine($"Bios 版本: {biosVendor} {biosVersion}, {biosReleaseDate}");
         }
     }
 }
