@@ -88,18 +88,17 @@ namespace Win.AppConfig
         /// <param name="newConfig">新的配置项</param>
         public static void AddConfig(ConfigBase newConfig)
         {
-            var newAddConfig = newConfig;
-            if (newAddConfig == null || newAddConfig.Id == default(Guid))
+            if (newConfig == null || newConfig.Id == default(Guid))
             {
-                throw new ArgumentNullException("newAddConfig");
+                throw new ArgumentNullException("newConfig");
             }
 
-            if (_guidDic.ContainsKey(newAddConfig.Id))
+            if (_guidDic.ContainsKey(newConfig.Id))
             {
                 throw new InvalidOperationException("此Id已被占用");
             }
-            _appReadableConfig.AddConfig(newAddConfig);
-            _guidDic.Add(newAddConfig.Id, newAddConfig);
+            _appReadableConfig.AddConfig(newConfig);
+            _guidDic.Add(newConfig.Id, newConfig);
 
             Cvte.IO.Log.Info(string.Format("成功添加配置项：{0}", newConfig.Id));
         }

@@ -15,8 +15,7 @@ namespace Win.AppConfig
 
             try
             {
-                var nValue = GetSettingValue<T>(key, section, path);
-                returnValue = nValue;
+                returnValue = GetSettingValue<T>(key, section, path);
                 return true;
 
             }
@@ -56,8 +55,7 @@ namespace Win.AppConfig
             string section,
             string path)
         {
-            var d = new DirectoryInfo(path);
-            var parent = d.Parent;
+            var parent = new DirectoryInfo(path).Parent;
             if (null != parent && !parent.Exists)
             {
                 Directory.CreateDirectory(parent.FullName);
