@@ -23,14 +23,14 @@ namespace UpdateService
         {
             try
             {
-                using (RegistryKey registryKey2 = registryKey.OpenSubKey(registryKeyPath))
+                using (RegistryKey subKey = registryKey.OpenSubKey(registryKeyPath))
                 {
-                    if (registryKey2 == null)
+                    if (subKey == null)
                     {
                         return string.Empty;
                     }
 
-                    return ((int) registryKey2.GetValue(keyName)).ToString();
+                    return ((int) subKey.GetValue(keyName)).ToString();
                 }
             }
             catch (Exception)
