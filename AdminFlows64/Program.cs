@@ -9,9 +9,9 @@ namespace AdminFlows64
         private static void Main(string[] args)
         {
             InitLog();
-            foreach (var i in args)
+            foreach (var arg in args)
             {
-                Log.Info("进程传递参数:" + i);
+                Log.Info("进程传递参数:" + arg);
             }
 
             try

@@ -36,11 +36,11 @@ namespace AdminFlows64
         {
             await Task.Run(() =>
             {
-                int reTryTime = 0;
-                while (reTryTime < RetryTime && !IsRtcOperateSucceed())
+                int retryTime = 0;
+                while (retryTime < RetryTime && !IsRtcOperateSucceed())
                 {
-                    reTryTime++;
-                    Log.Info($"第 {reTryTime} 次重试 RTC 操作");
+                    retryTime++;
+                    Log.Info($"第 {retryTime} 次重试 RTC 操作");
                 }
             });
         }
@@ -102,15 +102,15 @@ namespace AdminFlows64
             List<TimerModel> timerModelList = Dss.Business.TimerSwitch.TimingPower.GetAllBootTimer();
             TimeZoneInfo.ClearCachedData();
             TimerModel currentTime = new TimerModel(DateTime.Now);
-            List<TimerModel> suddenList = timerModelList.Where(p => (p - currentTime) <= TimerModel.SecondOnOneDay && (p - currentTime) > 0).ToList();
+            List<TimerModel> timerListIn24 = timerModelList.Where(p => (p - currentTime) <= TimerModel.SecondOnOneDay && (p - currentTime) > 0).ToList();
 
-            if (!suddenList.Any())
+            if (!timerListIn24.Any())
             {
                 return null;
             }
 
-            TimerModel closestTime = suddenList[0];
-            foreach (var item in suddenList)
+            TimerModel closestTime = timerListIn24[0];
+            foreach (var item in timerListIn24)
             {
                 if ((item - currentTime) < (closestTime - currentTime))
                 {
