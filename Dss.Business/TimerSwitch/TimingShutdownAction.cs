@@ -214,11 +214,9 @@ namespace Dss.Business.TimerSwitch
             {
                 return timerModelList;
             }
-            string[] regValueNames = registryKey.GetValueNames();
-            foreach (var regValueName in regValueNames)
+            foreach (var regValueName in registryKey.GetValueNames())
             {
-                var timerModel = GenerateTimer(registryKey.GetValue(regValueName).ToString());
-                timerModelList.AddRange(timerModel);
+                timerModelList.AddRange(GenerateTimer(registryKey.GetValue(regValueName).ToString()));
             }
             return timerModelList;
         }
@@ -230,15 +228,13 @@ namespace Dss.Business.TimerSwitch
         private static TimerModel GetCurrentTimer()
         {
             TimeZoneInfo.ClearCachedData();
-            int dayOfWeek = (int)DateTime.Now.DayOfWeek;
-            var model = new TimerModel
+            return new TimerModel
             {
                 Hour = DateTime.Now.Hour,
                 Minute = DateTime.Now.Minute,
                 Second = DateTime.Now.Second,
-                DayOfWeek = dayOfWeek
+                DayOfWeek = (int)DateTime.Now.DayOfWeek
             };
-            return model;
         }
 
         /// <summary>
