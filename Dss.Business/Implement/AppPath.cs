@@ -82,8 +82,8 @@ namespace Dss.Business.Implement
 
                 // 清理掉非当前的Temp文件夹
                 var parentTempFolder = Directory.GetParent(TempFolder).FullName;
-                var temp = Directory.EnumerateDirectories(parentTempFolder).Where(x => Path.GetFullPath(x).ToLower(CultureInfo.InvariantCulture) != currentTempFolder).ToArray();
-                foreach (var directory in temp)
+                var otherTempFolders = Directory.EnumerateDirectories(parentTempFolder).Where(x => Path.GetFullPath(x).ToLower(CultureInfo.InvariantCulture) != currentTempFolder).ToArray();
+                foreach (var directory in otherTempFolders)
                 {
                     ClearDirectory(directory);
                 }

@@ -12,12 +12,12 @@ namespace Dss.Business.Implement
 
         public StartArgsParser()
         {
-            var temp = Environment.GetCommandLineArgs();
+            var commandLineArgs = Environment.GetCommandLineArgs();
 
             _args = new List<StartArgs>();
-            for (var i = 0; i < temp.Length; i++)
+            for (var i = 0; i < commandLineArgs.Length; i++)
             {
-                _args.Add(new StartArgs(_args, i, temp[i]));
+                _args.Add(new StartArgs(_args, i, commandLineArgs[i]));
 
             }
         }
