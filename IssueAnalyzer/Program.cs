@@ -11,7 +11,7 @@ namespace IssueAnalyzer
 
             try
             {
-                MdaClient.Init("com.sytazo.sollevo.IssueAnalyzer");
+                MdaClient.Init("com.cvte.sollevo.IssueAnalyzer");
                 AnalyzerUtil.RegRelated();
                 AnalyzerUtil.RtcRelated();
                 AnalyzerUtil.PowerRelated().Wait();
